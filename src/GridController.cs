@@ -1,0 +1,59 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+/// <summary>
+/// Every downTime seconds, moves all tracked blocks down one 1.25 row, then spawns one block.
+/// </summary>
+public class GridController : MonoBehaviour
+{
+    public GameObject block;
+    public GameObject[] spawBlock;
+    public float downTime;
+
+    private float nextDown;
+
+    private List<GameObject> blocks;
+
+    void Start()
+    {
+        blocks = new List<GameObject>();
+    }
+
+    void Update()
+    {
+        if (Time.time > this.nextDown)
+        {
+
+            this.nextDown = Time.time + this.downTime;
+            this.DownBlocks();
+            this.GenerateBlock();
+        }
+    }
+
+    void GenerateBlock()
+    {
+        // The upper bound is exclusive, so this picks 0 to 4. spawBlock needs at least five
+        // entries.
+        int leng = Random.Range(0, 5);
+
+        block = Instantiate(block, spawBlock[leng].transform.position, spawBlock[leng].transform.rotation);
+
+        blocks.Add(block);
+    }
+
+    void DownBlocks()
+    {
+        Vector2 currentPosition;
+
+        foreach (GameObject block in blocks)
+        {
+            currentPosition = block.transform.position;
+            currentPosition.y -= 1.25f;
+            block.transform.position = currentPosition;
+        }
+    }
+
+
+
+
+}

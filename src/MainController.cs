@@ -1,0 +1,15 @@
+using UnityEngine;
+
+public class MainController : MonoBehaviour
+{
+    public GameObject InitPanel;
+
+    /// <summary>
+    /// Hides the start panel so the round behind it is shown.
+    /// </summary>
+    public void MainMenuClassigGame()
+    {
+        InitPanel.SetActive(false);
+    }
+
+}
