@@ -204,6 +204,7 @@ public class GameController : MonoBehaviour
 
         UpdateFireCount();
         this.TouchInput();
+        this.MouseInput();
     }
 
     private void ChangeLevel(int newLevel)
@@ -283,13 +284,12 @@ public class GameController : MonoBehaviour
 
     public void DestroyBlock(GameObject b)
     {
-        // The score rises on every call, even when b is not tracked.
-        this.score++;
-
-        this.UpdateScore();
-
         if (spawnedBlocks.Contains(b))
         {
+            this.score++;
+
+            this.UpdateScore();
+
             spawnedBlocks.Remove(b);
             Destroy(b);
         }
@@ -311,6 +311,8 @@ public class GameController : MonoBehaviour
         this.maxShoots++;
 
         this.score += 10;
+
+        this.UpdateScore();
 
         p.GetComponent<BoxCollider2D>().enabled = false;
 
@@ -348,6 +350,7 @@ public class GameController : MonoBehaviour
 
     public void RetryGame()
     {
+        losePanel.SetActive(false);
         this.StartNewGame();
     }
 
