@@ -291,7 +291,7 @@ namespace UnityEngine
         }
     }
 
-    public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
+    public enum TouchPhase { Began, Ended, Canceled }
 
     public struct Touch
     {
