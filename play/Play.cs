@@ -1,6 +1,5 @@
-// The host's part, which Unity's editor and player do for the game: builds in code what each
-// scene of the build holds, turns typed commands into taps, clicks and buttons, runs frames and
-// prints what the screen shows.
+// The host's part, which Unity does for the game: builds in code what each scene holds, turns
+// typed commands into taps, clicks and buttons, runs frames and prints what the screen shows.
 using System;
 using System.Linq;
 using UnityEngine;

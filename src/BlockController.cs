@@ -6,7 +6,6 @@ public class BlockController : MonoBehaviour
 
     Rigidbody2D rb2d;
 
-    // Start is called before the first frame update
     void Start()
     {
         rb2d = GetComponent<Rigidbody2D>();

@@ -36,6 +36,7 @@ public class GameController : MonoBehaviour
     // Game variables
     private int blocksToNextLevel;
     private float blockDensity;
+    private int initMaxShoots;
     #endregion
 
     #region GAMEOBJECTS
@@ -74,6 +75,7 @@ public class GameController : MonoBehaviour
     void RequestBanner()
     {
         string adUnitId = "YOUR_AD_UNIT_ID";
+        this.bannerView?.Destroy();
 
         // Create a banner at the top of the screen.
         this.bannerView = new BannerView(adUnitId, AdSize.Banner, AdPosition.Top);
@@ -110,6 +112,7 @@ public class GameController : MonoBehaviour
 
         gridRect = new Rect(minScreen.x, minScreen.y, w, h);
 
+        this.initMaxShoots = this.maxShoots;
         this.StartNewGame();
     }
 
@@ -131,6 +134,7 @@ public class GameController : MonoBehaviour
         this.score = 0;
         this.blocksToNextLevel = this.changeLevelBlocks;
         this.blockDensity = this.initBlockDensity;
+        this.maxShoots = this.initMaxShoots;
 
         // Destroy every spawned object before the lists are cleared, or they would stay in the
         // scene untracked.

@@ -36,14 +36,17 @@ public class GridController : MonoBehaviour
         // entries.
         int leng = Random.Range(0, 5);
 
-        block = Instantiate(block, spawBlock[leng].transform.position, spawBlock[leng].transform.rotation);
+        GameObject newBlock = Instantiate(block, spawBlock[leng].transform.position, spawBlock[leng].transform.rotation);
 
-        blocks.Add(block);
+        blocks.Add(newBlock);
     }
 
     void DownBlocks()
     {
         Vector2 currentPosition;
+
+        // A block destroyed elsewhere equals null.
+        blocks.RemoveAll(b => b == null);
 
         foreach (GameObject block in blocks)
         {

@@ -44,6 +44,7 @@ public class PowerController : MonoBehaviour
 
         if (transform.position.Equals(player.transform.position))
         {
+            this.powerToPlayer = false;
             GetComponent<Animator>().SetTrigger("anim");
             // Destroys the pickup one second after it reaches the player, leaving time for the
             // animation.

@@ -49,5 +49,8 @@ namespace GoogleMobileAds.Api
             this.isLoaded = true;
             this.loaded?.Invoke(this, EventArgs.Empty);
         }
+
+        // The banner leaves the screen, and its handlers hear no more.
+        public void Destroy() => this.loaded = null;
     }
 }

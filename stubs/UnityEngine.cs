@@ -229,7 +229,7 @@ namespace UnityEngine
 
         public static Camera main => GameObject.FindGameObjectWithTag("MainCamera")?.GetComponent<Camera>();
 
-        // Orthographic: pixels from the screen's bottom left corner; z is the distance from the camera.
+        // Orthographic: pixels from the bottom left corner; z is the distance from the camera.
         public Vector3 WorldToScreenPoint(Vector3 p)
         {
             float scale = this.pixelHeight / (2 * this.orthographicSize);

@@ -1,4 +1,4 @@
-// One test a job of shared/JOBS.md, through play/, with the rules that each job rests on.
+// One test a job of shared/JOBS.md, through play/, with the rules it rests on.
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -136,7 +136,7 @@ public class JobTests
     [Fact]
     public void Job08_CaughtPowerUpScoresAddsAShotAndFliesToTheCannon()
     {
-        Classic(17);
+        GameController gc = Classic(17);
         GameObject power = Tagged("powerMore1").Single();
         At("click", power.transform.position.x, power.transform.position.y - 0.6f);
         Run("wait 1");
@@ -148,6 +148,9 @@ public class JobTests
         Assert.Contains(power, Engine.Objects);
         Run("wait 1");
         Assert.DoesNotContain(power, Engine.Objects);
+        gc.RetryGame();
+        Run("wait 0");
+        Assert.Equal("5", Text("FireText"));
     }
 
     [Fact]
