@@ -34,9 +34,9 @@ public class GridController : MonoBehaviour
     {
         // The upper bound is exclusive, so this picks 0 to 4. spawBlock needs at least five
         // entries.
-        int leng = Random.Range(0, 5);
+        int index = Random.Range(0, 5);
 
-        GameObject newBlock = Instantiate(block, spawBlock[leng].transform.position, spawBlock[leng].transform.rotation);
+        GameObject newBlock = Instantiate(block, spawBlock[index].transform.position, spawBlock[index].transform.rotation);
 
         blocks.Add(newBlock);
     }
